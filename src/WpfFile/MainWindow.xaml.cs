@@ -275,7 +275,7 @@ namespace WpfFile
                 }
 
                 win32.GetPrivateProfileString("WpfFile", "SearchTip", "true", RetVal, 1024, iniPath);
-                SearchTip = RetVal.ToString() == "true";
+                SearchTip = RetVal.ToString().ToLower() == "true";
 
                 win32.GetPrivateProfileString("WpfFile", "SpriterLength", "12", RetVal, 1024, iniPath);      // スプリッタ太さ
                 spliterLength = Int32.Parse(RetVal.ToString());

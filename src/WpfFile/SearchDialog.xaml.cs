@@ -81,7 +81,7 @@ namespace WpfFile
                 // The text is copied before Task.Run because the worker thread cannot read the
                 // controls.
                 var txt1 = TextBox1.Text;
-                var txt2 = TextBox2.Text;
+                var txt2 = TextBox2.Text.ToLower();
                 await Task.Run(() =>
                 {
                     win32.GetSearchData(dgDatas, txt1, txt2);
@@ -120,8 +120,7 @@ namespace WpfFile
             this.Label1.Content = dgDatas.Count.ToString() + "件　検索しました";
             this.DataGrid1.ItemsSource = dgDatas;
             setLength();
-            // Disables the close button whenever a search finishes.
-            this.Button1.IsEnabled = false;
+            this.Button1.IsEnabled = true;
             this.Button3.Content = "Search";
             this.Button3.IsEnabled = true;
             return 0;
@@ -148,7 +147,7 @@ namespace WpfFile
                     dgDatas.Clear();
                     this.DataGrid1.ItemsSource = null;
                     var txt1 = TextBox1.Text;
-                    var txt2 = TextBox2.Text;
+                    var txt2 = TextBox2.Text.ToLower();
                     await Task.Run(() =>
                     {
                         win32.GetSearchData(dgDatas, txt1, txt2);

@@ -768,7 +768,7 @@ namespace WpfFile
                                     switch (sort)
                                     {
                                         case "DirSize":
-                                            InsertListDir(before, data, dirs, before.Count);
+                                            InsertListSize(before, data, dirs, before.Count);
                                             break;
                                         case "Attr":
                                             InsertListAttr(before, data, dirs, before.Count);
@@ -1004,7 +1004,7 @@ namespace WpfFile
                                     switch (sort)
                                     {
                                         case "DirSize":
-                                            InsertListDir(before, data, dirs, dirs+files);
+                                            InsertListSize(before, data, dirs, dirs+files);
                                             break;
                                         case "Attr":
                                             InsertListAttr(before, data, dirs, dirs + files);
