@@ -727,11 +727,11 @@ namespace WpfFile
                         int tindex = -1;
                         int tlength = 0;
                         // With a filter in TextBox1, only names that contain it are added. tindex
-                        // and tlength mark the matched part of the name for display. This is a
-                        // case-sensitive check.
+                        // and tlength mark the matched part of the name for display. Like a folder
+                        // load, the check ignores case.
                         if (TextBox1.Text != "")
                         {
-                            tindex = name.IndexOf(TextBox1.Text);
+                            tindex = name.ToLower().IndexOf(TextBox1.Text.ToLower());
                             if (tindex == -1)
                                 continue;
 
@@ -968,7 +968,7 @@ namespace WpfFile
             ObservableCollection<TreeNode> nodes = null;
             if (node != null)
                 nodes = node.Nodes;
-            string txt = TextBox1.Text;
+            string txt = TextBox1.Text.ToLower();
 
             bool bDialog = false;
             // Callers that already show a progress dialog keep it. Only a dialog opened here is
@@ -1342,7 +1342,7 @@ namespace WpfFile
                     int i = 0;
                     foreach (var sp in ComboBox1.Items)
                     {
-                        if (((Image)((StackPanel)sp).Children[0]).Source != Folder)
+                        if (((Image)((StackPanel)sp).Children[0]).Source == Folder)
                             break;
                         i++;
                     }
