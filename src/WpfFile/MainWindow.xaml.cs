@@ -3063,7 +3063,7 @@ namespace WpfFile
             {
                 string path = SelectNode.Path;
                 var result = win32.SHObjectProperties(IntPtr.Zero,
-                    ((int)win32.SHOP_TYPE.SHOP_FILEPATH), path, String.Empty);
+                    ((int)win32.SHOP_FILEPATH), path, String.Empty);
                 if (result == false)
                 {
                     showDialog("エラー", path + "プロパティ取得に失敗しました");
@@ -3082,7 +3082,7 @@ namespace WpfFile
                             path += @"\";
                         path += item.Name;
                         var result = win32.SHObjectProperties(IntPtr.Zero,
-                            ((int)win32.SHOP_TYPE.SHOP_FILEPATH), path, String.Empty);
+                            ((int)win32.SHOP_FILEPATH), path, String.Empty);
                         if (result == false)
                         {
                             showDialog("エラー", path + "プロパティ取得に失敗しました");

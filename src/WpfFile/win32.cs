@@ -47,11 +47,6 @@ namespace WpfFile
         public const uint SHOP_PRINTERNAME = 0x00000001;
         public const uint SHOP_FILEPATH = 0x00000002;
         public const uint SHOP_VOLUMEGUID = 0x00000004;
-        public enum SHOP_TYPE {
-            SHOP_PRINTERNAME = 0x00000001,
-            SHOP_FILEPATH = 0x00000002,
-            SHOP_VOLUMEGUID = 0x00000004
-        }
 
         /// <summary>
         /// Field order and sizes must match the native SHFILEINFO layout, because SHGetFileInfo
