@@ -65,9 +65,6 @@ namespace WpfFile
                 if (button.Count > 1) buttonOn = 0;
                 base.ShowDialog();
             }
-            // Runs only after the window closes when modal, but right after opening when modeless,
-            // leaving long messages scrolled to the end.
-            ScrollViewer1.ScrollToEnd();
             return select;
         }
         public void showEnd()
@@ -96,7 +93,8 @@ namespace WpfFile
             throw new NotSupportedException("Please use 'show' method.");
         }
         private void Window_Loaded(object sender, RoutedEventArgs e) {
-
+            // Shows the end of a long message, modal or modeless, before the user reads it.
+            ScrollViewer1.ScrollToEnd();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {

@@ -74,8 +74,6 @@ namespace WpfFile
                 else
                     TextBox1.Select(0, TextBox1.Text.Length);
             }
-            // Overrides the width just set from wi.
-            this.Width = 800.0;
 
             TextBox1.Focus();
             this.ShowDialog();

@@ -248,13 +248,16 @@ namespace WpfFile
                         {
                             // With DebugLog on, each instance takes the first free numbered log
                             // beside the INI. WpfFile.ini leads to WpfFile0.log, then WpfFile1.log
-                            // if that one is locked, and so on.
+                            // if that one is locked, and so on. Logging stays off when the log
+                            // cannot be created, as in a folder that is not writable.
                             string logPath = iniPath.Replace(".ini", count.ToString() + ".log");
                             debugLog = new System.IO.StreamWriter(logPath, true);
                             break;
                         }
                         catch (Exception)
                         {
+                            if (!File.Exists(iniPath.Replace(".ini", count.ToString() + ".log")))
+                                break;
                         }
                         count++;
                     }
@@ -566,7 +569,7 @@ namespace WpfFile
 
             int okDirFile = 0;                                                      // 更新なしｏｋ
             var dtgrid = (ObservableCollection<ListViewData>)DataGrid1.ItemsSource;
-            if (dtgrid.Count > 0)
+            // An empty list is checked too, so that entries created in an empty folder appear.
             {
                 long sizes = 0;
                 // Walks backwards so that RemoveAt does not shift rows still to be visited.
@@ -1100,7 +1103,7 @@ namespace WpfFile
         }
 
         // 溜まっているメッセージを処理する
-        private void DoEvents()
+        private static void DoEvents()
         {
             var frame = new DispatcherFrame();
             // Queues a no-op at Background priority and pumps messages until it runs. Everything
@@ -1119,10 +1122,14 @@ namespace WpfFile
         public static void StopWorking()
         {
             // Keeps asking the background work to stop. It returns only after the worker has set
-            // ThreadWorking back to 0, so callers can then claim it by setting it to 1.
+            // ThreadWorking back to 0, so callers can then claim it by setting it to 1. On the UI
+            // thread, messages are processed while waiting, because an operation that awaits its
+            // worker sets ThreadWorking back to 0 there.
             while (ThreadWorking != 0)
             {
                 ThreadWorking = -1;     // 中止させる
+                if (Application.Current.Dispatcher.CheckAccess())
+                    DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
         }
@@ -1483,6 +1490,8 @@ namespace WpfFile
                         node.Nodes = newNode;
                 }
             }
+            // A target that is no longer in the tree, such as a deleted folder, ends the walk too.
+            SetPathing = false;
         }
 
         // ComboBox1にアイコンと文字をリスト

@@ -66,6 +66,11 @@ namespace WpfFile
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, out SHFILEINFO psfi, uint cbFileInfo, uint uFlags);
 
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr hIcon);
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("shell32.dll")]
         public static extern int FindExecutable(string lpFile, string lpDirectory,StringBuilder lpResult);
 
@@ -188,6 +193,19 @@ namespace WpfFile
         private const int SleepCount = 100;
 
         /// <summary>
+        /// Copies a shell icon into a BitmapSource, then frees the icon and the GDI bitmap made
+        /// from it, as the source keeps its own pixels.
+        /// </summary>
+        private static BitmapSource GetIconBitmap(IntPtr hIcon)
+        {
+            IntPtr hBitmap = System.Drawing.Icon.FromHandle(hIcon).ToBitmap().GetHbitmap();
+            BitmapSource source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            DestroyIcon(hIcon);
+            return source;
+        }
+
+        /// <summary>
         /// Returns the shell icon for a path. Paths of 3 characters or fewer (e.g. "C:\") are
         /// treated as drives and fetched directly, without caching. Everything else goes through
         /// the extension cache.
@@ -202,7 +220,7 @@ namespace WpfFile
                 //drive
                 if (SHGetFileInfo(file, 0, out shinfo, (uint)Marshal.SizeOf(shinfo), SHGFI_ICON) != IntPtr.Zero)
                 {
-                    source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.Icon.FromHandle(shinfo.hIcon).ToBitmap().GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                    source = GetIconBitmap(shinfo.hIcon);
                 }
                 return source;
             }
@@ -216,8 +234,9 @@ namespace WpfFile
                 ext = file.Substring(dot + 1).ToLower();
             }
             // IconNone is a space-separated list of extensions that share the generic "none" icon.
-            // Overlong extensions are folded into the same entry.
-            if (IconNone.IndexOf(ext + " ") != -1 || ext.Length > 16)
+            // Only a whole entry matches, so "mp" is not found in "tmp ". Overlong extensions are
+            // folded into the same entry.
+            if ((" " + IconNone).IndexOf(" " + ext + " ") != -1 || ext.Length > 16)
             {
                 ext = "none";
             }
@@ -245,7 +264,7 @@ namespace WpfFile
                         {
                             SHGetFileInfo("*." + ext, 0, out shinfo, (uint)Marshal.SizeOf(shinfo), SHGFI_ICON | SHGFI_USEFILEATTRIBUTES);
                         }
-                        source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.Icon.FromHandle(shinfo.hIcon).ToBitmap().GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                        source = GetIconBitmap(shinfo.hIcon);
                         break;
                     }
                     // With SHGFI_USEFILEATTRIBUTES the shell answers from the "*.ext" pattern
@@ -253,7 +272,7 @@ namespace WpfFile
                     // that type.
                     if (SHGetFileInfo("*." + ext, 0, out shinfo, (uint)Marshal.SizeOf(shinfo), SHGFI_ICON | SHGFI_USEFILEATTRIBUTES) != IntPtr.Zero)
                     {
-                        source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(System.Drawing.Icon.FromHandle(shinfo.hIcon).ToBitmap().GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                        source = GetIconBitmap(shinfo.hIcon);
                         // The cache stops growing at 1000 entries. Later extensions are fetched on
                         // each call.
                         if (IconExt.Count < 1000)
@@ -653,9 +672,6 @@ namespace WpfFile
             {
             }
 
-            // getPath is set even when the enumeration failed or was cancelled.
-            getPath = path;
-
             MainWindow.ThreadWorking = 0;
             return after;
         }
@@ -722,8 +738,8 @@ namespace WpfFile
                                 if (change == 0)
                                 {
                                     // Positional comparison works because folders are inserted in
-                                    // name order at indices below dirs. Extra nodes beyond dirs
-                                    // are not detected here.
+                                    // name order at indices below dirs. A different folder count
+                                    // is caught after the enumeration.
                                     if (nodes.Count > dirs)
                                     {
                                         if (nodes[dirs].Name != lpFindFileData.cFileName)
@@ -804,6 +820,9 @@ namespace WpfFile
             catch (Exception e)
             {
             }
+            // A folder added after the last node, or a last node whose folder is gone.
+            if (change == 0 && nodes.Count != dirs)
+                change = 1;
             // A value other than 1 means StopWorking or a reload interrupted the run. The partial
             // rows are discarded and the previous listing stays current.
             if (MainWindow.ThreadWorking == 1)
@@ -1038,6 +1057,8 @@ namespace WpfFile
             catch (Exception e)
             {
             }
+            if (change == 0 && nodes.Count != dirs)
+                change = 1;
             if (MainWindow.ThreadWorking == 1)
             {
                 getPath = path;
