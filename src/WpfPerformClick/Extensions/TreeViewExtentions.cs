@@ -1,14 +1,16 @@
-using System.Windows.Automation.Peers;
-using System.Windows.Automation.Provider;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace WpfPerformClick.Extensions {
     public static class TreeViewExtentions {
         /// <summary>
-        /// Uses the automation Invoke pattern; throws if the peer does not provide it.
+        /// A tree view's automation peer has no Invoke pattern, so the click is raised as the left
+        /// button's down and up events on the tree view.
         /// </summary>
-        public static void PerformClick(this TreeView self) =>
-            (new TreeViewAutomationPeer(self).GetPattern(
-                PatternInterface.Invoke) as IInvokeProvider).Invoke();
+        public static void PerformClick(this TreeView self) {
+            self.RaiseEvent(new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left) { RoutedEvent = UIElement.MouseDownEvent });
+            self.RaiseEvent(new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left) { RoutedEvent = UIElement.MouseUpEvent });
+        }
     }
 }
