@@ -244,19 +244,19 @@ namespace WpfFile
                     int count = 0;
                     while (true)
                     {
+                        // With DebugLog on, each instance takes the first free numbered log
+                        // beside the INI. WpfFile.ini leads to WpfFile0.log, then WpfFile1.log
+                        // if that one is locked, and so on. Logging stays off when the log
+                        // cannot be created, as in a folder that is not writable.
+                        string logPath = iniPath.Replace(".ini", count.ToString() + ".log");
                         try
                         {
-                            // With DebugLog on, each instance takes the first free numbered log
-                            // beside the INI. WpfFile.ini leads to WpfFile0.log, then WpfFile1.log
-                            // if that one is locked, and so on. Logging stays off when the log
-                            // cannot be created, as in a folder that is not writable.
-                            string logPath = iniPath.Replace(".ini", count.ToString() + ".log");
                             debugLog = new System.IO.StreamWriter(logPath, true);
                             break;
                         }
                         catch (Exception)
                         {
-                            if (!File.Exists(iniPath.Replace(".ini", count.ToString() + ".log")))
+                            if (!File.Exists(logPath))
                                 break;
                         }
                         count++;
