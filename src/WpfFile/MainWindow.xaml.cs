@@ -638,7 +638,7 @@ namespace WpfFile
                 }
 
                 // 追加されたもの挿入
-                int oldDirFile = listDirs.Count;                                    // 更新前リストのフォルダ・ファイル数
+                int oldDirFile = listDirs.Count;                                    // フォルダ数（追加したフォルダも数える）
                 int oldFiles = listFiles.Count;                                     // 更新前リストのファイル数
                 try
                 {
@@ -714,6 +714,9 @@ namespace WpfFile
                                     break;
                             }
                             dtgrid.Insert(seek, litem);
+                            // The folder block grows, so later folders are sorted among the new
+                            // ones too and files are still placed after the last folder.
+                            oldDirFile++;
                         }
 
                         if (timer1Runing == -1)
@@ -824,8 +827,8 @@ namespace WpfFile
                 catch (Exception)
                 {
                 }
-                // Passes the counts taken before new entries were inserted, together with the
-                // summed sizes of existing files.
+                // Passes the folder count with the new folders, the file count taken before new
+                // files were inserted, and the summed sizes of existing files.
                 setTextBox4(oldDirFile, oldFiles, sizes);
             }
 
