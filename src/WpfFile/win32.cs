@@ -247,7 +247,6 @@ namespace WpfFile
             }
             else
             {
-                int th = System.Environment.TickCount;
                 while (true)
                 {
                     // exe and lnk carry their own icons, so they are looked up by full path when
@@ -291,7 +290,6 @@ namespace WpfFile
                     }
                     ext = "none";
                 }
-                th = System.Environment.TickCount - th;
             }
             return source;
         }
@@ -665,7 +663,7 @@ namespace WpfFile
                 }
                 finally
                 {
-                    if (FileHandle != null) ((IDisposable)FileHandle).Dispose();
+                    if (FileHandle != null) FileHandle.Dispose();
                 }
             }
             catch (Exception e)
@@ -693,8 +691,6 @@ namespace WpfFile
             int dirs = 0;
             int files = 0;
             Int64 sizes = 0;
-
-            int th = System.Environment.TickCount;
 
             ObservableCollection<ListViewData> before = new ObservableCollection<ListViewData>();//途中表示用
 
@@ -814,7 +810,7 @@ namespace WpfFile
                 }
                 finally
                 {
-                    if (FileHandle != null) ((IDisposable)FileHandle).Dispose();
+                    if (FileHandle != null) FileHandle.Dispose();
                 }
             }
             catch (Exception e)
@@ -838,7 +834,6 @@ namespace WpfFile
             {
                 change = -1;
             }
-            th = System.Environment.TickCount - th;
             MainWindow.ThreadWorking = 0;
 
             return change;
@@ -852,10 +847,6 @@ namespace WpfFile
         /// </summary>
         public static int GetSearchData(ObservableCollection<SearchData> sdData, string path, string fileFilter)
         {
-            int th = System.Environment.TickCount;
-
-            ObservableCollection<ListViewData> before = new ObservableCollection<ListViewData>();//途中表示用
-          
             if (!path.EndsWith("\\"))
             {
                 path += "\\";
@@ -922,7 +913,7 @@ namespace WpfFile
                 }
                 finally
                 {
-                    if (FileHandle != null) ((IDisposable)FileHandle).Dispose();
+                    if (FileHandle != null) FileHandle.Dispose();
                 }
             }
             catch (Exception e)
@@ -947,8 +938,6 @@ namespace WpfFile
             int change = 0;
             if (nodes == null)
                 change = 1;
-
-            int th = System.Environment.TickCount;
 
             ObservableCollection<ListViewData> before = new ObservableCollection<ListViewData>();//途中表示用
 
@@ -1051,7 +1040,7 @@ namespace WpfFile
                 }
                 finally
                 {
-                    if (FileHandle != null) ((IDisposable)FileHandle).Dispose();
+                    if (FileHandle != null) FileHandle.Dispose();
                 }
             }
             catch (Exception e)
@@ -1072,8 +1061,6 @@ namespace WpfFile
             {
                 change = -1;
             }
-            th = System.Environment.TickCount - th;
-
             MainWindow.ThreadWorking = 0;
 
             return change;
