@@ -363,7 +363,7 @@ namespace WpfFile
 
                         // Each drive gets its own collection holding a single root node. Swapping
                         // TreeView1.ItemsSource switches drives.
-                        TreeNode node = new TreeNode(dr, dr, "Black", (BitmapSource)img.Source, null);
+                        TreeNode node = new TreeNode(dr, dr, "Black", src, null);
                         var drvNode = new ObservableCollection<TreeNode>();
                         drvNode.Add(node);
                         driveNodes.Add(drvNode);
@@ -567,7 +567,6 @@ namespace WpfFile
             var listDirs = new List<string>();
             var listFiles = new List<string>();
 
-            int okDirFile = 0;                                                      // 更新なしｏｋ
             var dtgrid = (ObservableCollection<ListViewData>)DataGrid1.ItemsSource;
             // An empty list is checked too, so that entries created in an empty folder appear.
             {
@@ -606,9 +605,8 @@ namespace WpfFile
                             }
                         }
                     }
-                    // Counts rows examined. The loop can be cut short when timer1Runing is set to
-                    // -1, which stops the timer refresh without touching the rest of the list.
-                    okDirFile++;
+                    // The loop can be cut short when timer1Runing is set to -1, which stops the
+                    // timer refresh without touching the rest of the list.
                     if (timer1Runing == -1)
                     {
                         timer1Runing = 0;
@@ -1111,7 +1109,7 @@ namespace WpfFile
             var frame = new DispatcherFrame();
             // Queues a no-op at Background priority and pumps messages until it runs. Everything
             // queued at a higher priority, such as layout and rendering, is processed first.
-            var expr = Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background,
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background,
                 new DispatcherOperationCallback(
                 delegate (Object obj)
                 {
@@ -1584,8 +1582,7 @@ namespace WpfFile
             Menu0_Move.Items.Clear();
             Menu2_Copy.Items.Clear();
             Menu2_Move.Items.Clear();
-            var bmpImage = new Uri("resources/folder2.png", UriKind.Relative);
-            var folder2 = new BitmapImage(bmpImage);
+            var folder2 = new BitmapImage(new Uri("resources/folder2.png", UriKind.Relative));
             // INIファイル希望の数 20を超えるとダメ
             string iniPath = System.Reflection.Assembly.GetEntryAssembly().Location.Replace(".exe", ".ini");
             StringBuilder RetVal = new StringBuilder(1024);
@@ -2233,25 +2230,15 @@ namespace WpfFile
 
                 TextBox2.Text = count.ToString();
 
-                MenuItem mi1, mi2, mi3, mi4, mi5, mi6;
-                MenuItem mi0, mi11, mi12, mi13, mi14, mi15, mi16;
-                
-                mi1 = Menu2_Check;
-                mi2 = Menu2_NameCopy;
-                mi3 = Menu2_Del;
-                mi4 = Menu2_Copy;
-                mi5 = Menu2_Move;
-                mi6 = Menu2_Rename;
-
                 // Item commands need at least one selected row.
-                Menu2_Send.IsEnabled = mi2.IsEnabled = Menu2_Info.IsEnabled = count > 0;
+                Menu2_Send.IsEnabled = Menu2_NameCopy.IsEnabled = Menu2_Info.IsEnabled = count > 0;
 
                 bool flg = count > 0;
-                mi6.IsEnabled = flg;
-                mi5.IsEnabled = flg;
-                mi4.IsEnabled = flg;
-                mi3.IsEnabled = flg;
-                mi1.IsEnabled = flg;
+                Menu2_Rename.IsEnabled = flg;
+                Menu2_Move.IsEnabled = flg;
+                Menu2_Copy.IsEnabled = flg;
+                Menu2_Del.IsEnabled = flg;
+                Menu2_Check.IsEnabled = flg;
 
                 string path = SelectNode.Path;
                 if (!path.EndsWith(@"\"))
@@ -2259,22 +2246,14 @@ namespace WpfFile
                 // "Up" is enabled only below a drive root. "C:\" has length 3.
                 Menu2_Up.IsEnabled = path.Length > 3;
 
-                mi0 = Menu0_Check;
-                mi11 = Menu0_NameCopy;
-                mi12 = Menu0_Del;
-                mi13 = Menu0_Copy;
-                mi14 = Menu0_Move;
-                mi15 = Menu0_Rename;
-                mi16 = Menu0_Send;
-
-                Menu0_Info.IsEnabled = mi11.IsEnabled = Menu0_Send.IsEnabled = count > 0;
+                Menu0_Info.IsEnabled = Menu0_NameCopy.IsEnabled = Menu0_Send.IsEnabled = count > 0;
 
                 flg = count > 0;
                 Menu0_Rename.IsEnabled = flg;
                 Menu0_Move.IsEnabled = flg;
                 Menu0_Copy.IsEnabled = flg;
                 Menu0_Del.IsEnabled = flg;
-                mi0.IsEnabled = flg;
+                Menu0_Check.IsEnabled = flg;
 
                 Menu0_Up.IsEnabled = path.Length > 3;
 
@@ -3075,7 +3054,7 @@ namespace WpfFile
             {
                 string path = SelectNode.Path;
                 var result = win32.SHObjectProperties(IntPtr.Zero,
-                    ((int)win32.SHOP_FILEPATH), path, String.Empty);
+                    win32.SHOP_FILEPATH, path, String.Empty);
                 if (result == false)
                 {
                     showDialog("エラー", path + "プロパティ取得に失敗しました");
@@ -3094,7 +3073,7 @@ namespace WpfFile
                             path += @"\";
                         path += item.Name;
                         var result = win32.SHObjectProperties(IntPtr.Zero,
-                            ((int)win32.SHOP_FILEPATH), path, String.Empty);
+                            win32.SHOP_FILEPATH, path, String.Empty);
                         if (result == false)
                         {
                             showDialog("エラー", path + "プロパティ取得に失敗しました");
