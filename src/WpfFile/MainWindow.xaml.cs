@@ -1365,9 +1365,9 @@ namespace WpfFile
         {
             if (e.Source is ComboBox)
             {
-                ProgressDialog pgDialog = new ProgressDialog();
-                pgDialog.Owner = this;
-                pgDialog.show("処理中", "移動しています。。。", TintColor, "./Resources/refresh.png", "", "", "25", 400, 150);
+                ProgressDialog pg = new ProgressDialog();
+                pg.Owner = this;
+                pg.show("処理中", "移動しています。。。", TintColor, "./Resources/refresh.png", "", "", "25", 400, 150);
                 ComboBox combo = (ComboBox)e.Source;
                 combo.IsEnabled = false;
 
@@ -1427,7 +1427,7 @@ namespace WpfFile
                 }
                 combo.IsEnabled = true;
 
-                pgDialog.close();
+                pg.close();
             }
         }
 
@@ -2184,7 +2184,7 @@ namespace WpfFile
                 //読み込んだPOINTクラスの値(==検査個所)をXYに格納
                 Point point = e.GetPosition(dataGrid);
                 // Walks up from the hit element to the WrapPanel of the name cell.
-                var wrap = GetDataGridCell<WrapPanel>(dataGrid, point); //その座標にあるオブジェクトを返す
+                var wrap = GetDataGridElement<WrapPanel>(dataGrid, point); //その座標にあるオブジェクトを返す
                 if (wrap != null)
                 {
                     try
@@ -2201,7 +2201,7 @@ namespace WpfFile
         }
 
         // 指定可視要素の親要素から対象の型の要素を検索して返す
-        private T GetDataGridCell<T>(DataGrid dataGrid, Point point)
+        private T GetDataGridElement<T>(DataGrid dataGrid, Point point)
         {
             T parent = default(T);
             //判別しながら親要素を辿って、最初に見つかった親要素を返す
@@ -3085,7 +3085,7 @@ namespace WpfFile
         // バージョン情報
         private void Menu_About()
         {
-            string mocText =
+            string aboutText =
                 "2020/04/24 基本機能を実装\r\n" +
                 "2020/04/27 初期化のエラーを回避、DataGrid, TreeViewのメニュー処理\r\n" +
                 "2020/04/28 ダイアログの拡充、DataGridソート機能の拡充、iniファイルを使用\r\n" +
@@ -3138,7 +3138,7 @@ namespace WpfFile
                 "Splitter            Splitterの太さ(タッチ操作で反応するよう調整)\r\n" +
                 "(その他)            終了時の状態、起動時読み込んで設定する\r\n";
             Dialog dialog = new Dialog();
-            dialog.show("変更履歴", mocText, new List<string>() { " O K " }, TintColor, false, this, "35", 600, 300);
+            dialog.show("変更履歴", aboutText, new List<string>() { " O K " }, TintColor, false, this, "35", 600, 300);
             dialog.Close();
         }
 

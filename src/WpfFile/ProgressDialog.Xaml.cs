@@ -53,11 +53,11 @@ namespace WpfFile
             base.OnSourceInitialized(e);
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
             // 取得
-            int exStyle = win32.GetWindowLong(hwnd, GWL_STYLE);
+            int style = win32.GetWindowLong(hwnd, GWL_STYLE);
             // システムボタン非表示
-            exStyle &= ~WS_SYSMENU;
+            style &= ~WS_SYSMENU;
             // 新しいスタイルを反映
-            win32.SetWindowLong(hwnd, GWL_STYLE, exStyle);
+            win32.SetWindowLong(hwnd, GWL_STYLE, style);
 
 
         }
