@@ -75,8 +75,7 @@ namespace WpfFile
         private void onbuttonclick(object sender, RoutedEventArgs e) {
             // Tag holds the item's AlternationIndex, which is its position in the list while there
             // are fewer than 1000 buttons (AlternationCount).
-            int s = (int)(e.OriginalSource as Button).Tag;
-            select = s;
+            select = (int)(e.OriginalSource as Button).Tag;
             // Set before Close so that Window_Closing lets this close through.
             buttonOn = 1;
             Close();

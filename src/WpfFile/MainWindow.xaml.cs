@@ -621,16 +621,16 @@ namespace WpfFile
                     // Neighbouring files with equal size text are both painted red. For example,
                     // "1,024" next to "1,024" gives two red rows, and any other file row is reset
                     // to black.
-                    dtgrid[listDirs.Count].SizeColor = "Black";
+                    dtgrid[listDirs.Count].SizeColor = ListViewData.FILE_COLOR;
                     for (int i = listDirs.Count + 1; i < dtgrid.Count; i++)
                     {
                         if (dtgrid[i - 1].DirSize == dtgrid[i].DirSize)
                         {
-                            dtgrid[i - 1].SizeColor = dtgrid[i].SizeColor = "red";
+                            dtgrid[i - 1].SizeColor = dtgrid[i].SizeColor = ListViewData.SAME_COLOR;
                         }
                         else
                         {
-                            dtgrid[i].SizeColor = "Black";
+                            dtgrid[i].SizeColor = ListViewData.FILE_COLOR;
                         }
                     }
                 }
