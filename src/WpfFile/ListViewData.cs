@@ -145,7 +145,7 @@ namespace WpfFile
             }
             else
             {
-                Name1 = Name.Replace("_", "__"); ;
+                Name1 = Name.Replace("_", "__");
                 Name2 = "";
                 Name3 = "";
             }
@@ -189,7 +189,7 @@ namespace WpfFile
                 }
                 else
                 {
-                    Name1 = Name.Replace("_", "__"); ;
+                    Name1 = Name.Replace("_", "__");
                     Name2 = "";
                     Name3 = "";
                 }
@@ -210,7 +210,7 @@ namespace WpfFile
             Color = GetAttrColor(fi.Attributes);
 
             DirSize = fi.Length.ToString("#,0");
-            if ((OldData != null))
+            if (OldData != null)
             {
                 // The size is compared as formatted text. On a match both rows turn red and
                 // OldData stays the first row of the run.
@@ -249,7 +249,7 @@ namespace WpfFile
                 }
                 else
                 {
-                    Name1 = Name.Replace("_", "__"); ;
+                    Name1 = Name.Replace("_", "__");
                     Name2 = "";
                     Name3 = "";
                 }
@@ -289,7 +289,7 @@ namespace WpfFile
             {
                 DirSize = size.ToString("#,0");
                 Color = GetAttrColor(attr);
-                if ((OldData != null))
+                if (OldData != null)
                 {
                     if (OldData.DirSize == DirSize)
                     {

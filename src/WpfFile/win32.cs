@@ -307,7 +307,7 @@ namespace WpfFile
         /// </summary>
         public static bool CheckNode(ObservableCollection<TreeNode> nodes)
         {
-            bool flag = (nodes == null);
+            bool rebuild = (nodes == null);
 
             if (nodes != null)
             {
@@ -317,17 +317,17 @@ namespace WpfFile
                     {
                         if (nodes[i].Name != getListViewData[i].Name || nodes[i].Color != getListViewData[i].Color)
                         {
-                            flag = true;
+                            rebuild = true;
                             break;
                         }
                     }
                 }
                 else
                 {
-                    flag= true;
+                    rebuild = true;
                 }
             }
-            return flag;
+            return rebuild;
         }
         /// <summary>
         /// Builds tree nodes from the leading folder rows of the last listing. Folder rows have a
@@ -666,7 +666,7 @@ namespace WpfFile
                     if (FileHandle != null) FileHandle.Dispose();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -813,7 +813,7 @@ namespace WpfFile
                     if (FileHandle != null) FileHandle.Dispose();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             // A folder added after the last node, or a last node whose folder is gone.
@@ -916,7 +916,7 @@ namespace WpfFile
                     if (FileHandle != null) FileHandle.Dispose();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -1043,7 +1043,7 @@ namespace WpfFile
                     if (FileHandle != null) FileHandle.Dispose();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             if (change == 0 && nodes.Count != dirs)
