@@ -640,7 +640,7 @@ namespace WpfFile
                 int oldFiles = listFiles.Count;                                     // 更新前リストのファイル数
                 try
                 {
-                    foreach (string dir in Directory.EnumerateDirectories(@path))
+                    foreach (string dir in Directory.EnumerateDirectories(path))
                     {
                         string name = dir.Substring(dir.LastIndexOf(@"\") + 1);
                         int newDir = 0;                                         // フォルダ
@@ -725,7 +725,7 @@ namespace WpfFile
                     }
 
                     ListViewData.OldData = null;
-                    foreach (string fname in Directory.EnumerateFiles(@path))
+                    foreach (string fname in Directory.EnumerateFiles(path))
                     {
                         string name = fname.Substring(fname.LastIndexOf(@"\") + 1);
                         int tindex = -1;
@@ -1677,7 +1677,7 @@ namespace WpfFile
                         Menu0_Copy.Items.Add(mi0);
 
                         // 移動
-                        var im2 = new Image
+                        var img2 = new Image
                         {
                             Width = 32,
                             Height = 32,
@@ -1689,7 +1689,7 @@ namespace WpfFile
                             Header = menu,
                             Tag = mark,
                             ToolTip = toolmenu,
-                            Icon = im2,
+                            Icon = img2,
                             Foreground = new SolidColorBrush(Colors.Green),
                         };
                         mi2.Click += new RoutedEventHandler(MenuItemMove_Click);
@@ -1766,7 +1766,7 @@ namespace WpfFile
                 Menu0_Copy.Items.Add(mi0);
 
                 // 移動
-                var im2 = new Image
+                var img2 = new Image
                 {
                     Width = 32,
                     Height = 32,
@@ -1778,7 +1778,7 @@ namespace WpfFile
                     Header = menu,
                     Tag = path,
                     ToolTip = toolmenu,
-                    Icon = im2,
+                    Icon = img2,
                 };
                 mi2.Click += new RoutedEventHandler(MenuItemMove_Click);
                 Menu0_Move.Items.Add(mi2);
@@ -1812,7 +1812,7 @@ namespace WpfFile
             }
         }
 
-        // Forlderの展開　最初しか取得しないのでRefresh必要
+        // Folderの展開　最初しか取得しないのでRefresh必要
         private void TreeViewItem_Expanded(object sender, RoutedEventArgs e)
         {
             if (e.Source is TreeViewItem)
@@ -1821,7 +1821,7 @@ namespace WpfFile
             }
         }
 
-        // TreeNodeをForlderの選択で取得
+        // TreeNodeをFolderの選択で取得
         private void TreeViewItem_Selected(object sender, RoutedEventArgs e)
         {
             if (e.Source is TreeViewItem)
@@ -1844,10 +1844,10 @@ namespace WpfFile
             }
         }
 
-        // TosBoxにログメッセージ
+        // TextBox3にログメッセージ
         private void setTextBox3(string log)
         {
-            // 作ったifileログ
+            // ログファイルにも出力
             if (debugLog != null)
             {
                 debugLog.Write(log);
@@ -1859,7 +1859,7 @@ namespace WpfFile
             TextBox3.Text = sb.ToString();
         }
 
-        // TextBox4(フォルダ10, ファイル0, 合計 + 著作並合算 1y2M567789B)
+        // TextBox4(パス フォルダ数 ファイル数 合計サイズ 例: C:\a\ 10 0 2M)
         private void setTextBox4(int dirs = -1, int files = -1, long sizes = -1)
         {
             TextBox4.Text = win32.GetTextBox4(dirs, files, sizes);
@@ -2188,7 +2188,7 @@ namespace WpfFile
                 if (wrap != null)
                 {
                     try
-                    {   // 列幅が短いときにMeaasgeにTooltip
+                    {   // 列幅が短いときに名前をTooltip
                         var label = (Label)wrap.Children[0];
                         // The full name goes into a tooltip, so clipped names can still be read.
                         wrap.ToolTip = label.Tag.ToString();
@@ -2248,7 +2248,6 @@ namespace WpfFile
 
                 Menu0_Info.IsEnabled = Menu0_NameCopy.IsEnabled = Menu0_Send.IsEnabled = count > 0;
 
-                flg = count > 0;
                 Menu0_Rename.IsEnabled = flg;
                 Menu0_Move.IsEnabled = flg;
                 Menu0_Copy.IsEnabled = flg;
@@ -2266,10 +2265,7 @@ namespace WpfFile
                         {
                             // 降順で終わりのみNewestで、残り＋Nameは昇順
                             if (gridSort != "Date")
-                            {
                                 col.SortDirection = ListSortDirection.Ascending;
-                                break;
-                            }
                             else
                                 col.SortDirection = ListSortDirection.Descending;
                             break;
@@ -2526,7 +2522,6 @@ namespace WpfFile
             if (pdir == null)                                       // もともとドライブが起動時
                 return;
 
-            path = SelectNode.Path;
             // A path of three characters is a drive root such as "C:\". Only deeper paths move up.
             if (path.Length > 3)
             {
@@ -2727,7 +2722,6 @@ namespace WpfFile
                     var pg = new ProgressDialog();
                     pg.Owner = this;
                     pg.show("処理中", "削除しています。。。", TintColor, "./Resources/dell.png", "", "", "25", 400, 150);
-                    ProgressBar1.IsIndeterminate = true;
 
                     StopWorking();
                     ThreadWorking = 1;
@@ -3381,8 +3375,8 @@ namespace WpfFile
             if (e.LeftButton == MouseButtonState.Pressed  && startPoint.X != double.MinValue)
             {   // BeginドラッグをしたあとのMovePreviewでDrag
                 // Measured relative to the window, the same origin used when startPoint is stored.
-                Point _mouseMovePosition = e.GetPosition(null);
-                Vector diff = startPoint - _mouseMovePosition;
+                Point mousePosition = e.GetPosition(null);
+                Vector diff = startPoint - mousePosition;
 
                 // Both axes must exceed the system drag distance before a drag starts.
                 if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance &&
@@ -3414,7 +3408,6 @@ namespace WpfFile
         private void DataGrid1_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             startPoint = e.GetPosition(null);
-            return;
         }
 
         private void DataGrid1_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
