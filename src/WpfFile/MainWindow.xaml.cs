@@ -372,7 +372,6 @@ namespace WpfFile
 
                 string initPath = "";
                 ObservableCollection<TreeNode> nodes = null;
-                string drive = initPath;
 
                 // 履歴のディレクトリをComboBoxに登録
                 for (int i = 1; i <= historyCount; i++)
@@ -399,7 +398,7 @@ namespace WpfFile
                         {
                             // The first three characters select the drive, for example "D:\" for
                             // "D:\work".
-                            drive = history.Substring(0, 3);
+                            string drive = history.Substring(0, 3);
                             // 履歴のドライブのアイコンを取得
                             foreach (var d in driveNodes)
                             {

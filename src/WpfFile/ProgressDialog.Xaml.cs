@@ -4,15 +4,11 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using WpfFile;
 
 namespace WpfFile
 {
     public partial class ProgressDialog : Window
     {
-        private const int GWL_STYLE = -16;
-        private const int WS_SYSMENU = 0x80000;
-
         /// <summary>
         /// Only mess raises change notifications, so the other values are read once when
         /// DataContext is assigned in show.
@@ -53,11 +49,11 @@ namespace WpfFile
             base.OnSourceInitialized(e);
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
             // 取得
-            int style = win32.GetWindowLong(hwnd, GWL_STYLE);
+            int style = win32.GetWindowLong(hwnd, win32.GWL_STYLE);
             // システムボタン非表示
-            style &= ~WS_SYSMENU;
+            style &= ~win32.WS_SYSMENU;
             // 新しいスタイルを反映
-            win32.SetWindowLong(hwnd, GWL_STYLE, style);
+            win32.SetWindowLong(hwnd, win32.GWL_STYLE, style);
 
 
         }
