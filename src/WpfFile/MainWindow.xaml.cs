@@ -1814,10 +1814,6 @@ namespace WpfFile
         // Folderの展開　最初しか取得しないのでRefresh必要
         private void TreeViewItem_Expanded(object sender, RoutedEventArgs e)
         {
-            if (e.Source is TreeViewItem)
-            {
-                var node = (TreeNode)(e.Source as TreeViewItem).DataContext;
-            }
         }
 
         // TreeNodeをFolderの選択で取得
