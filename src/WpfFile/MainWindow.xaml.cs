@@ -1199,8 +1199,7 @@ namespace WpfFile
                 win32.WritePrivateProfileString("WpfFile", "BottomHeight", Row3.Height.ToString(), iniPath);
                 win32.WritePrivateProfileString("WpfFile", "GridSort", gridSort, iniPath);
                 win32.WritePrivateProfileString("WpfFile", "ExeIcon", getExeIcon.ToString(), iniPath);
-                int ord = (int)win32.Ordinal;
-                win32.WritePrivateProfileString("WpfFile", "StringComparison", ord.ToString(), iniPath);
+                win32.WritePrivateProfileString("WpfFile", "StringComparison", ((int)win32.Ordinal).ToString(), iniPath);
                 win32.WritePrivateProfileString("WpfFile", "TimerDetail", timerDetail.ToString(), iniPath);
                 win32.WritePrivateProfileString("WpfFile", "SearchTip", SearchTip.ToString(), iniPath);
                 win32.WritePrivateProfileString("WpfFile", "SpriterLength", spliterLength.ToString(), iniPath);  // スプリッタ太さ
